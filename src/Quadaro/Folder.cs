@@ -21,9 +21,8 @@ namespace Quadaro {
     // Save the server path in registry. First we prepare the key to
     // in the desired location, then we write the path in it.
     public static void RegistrySave(string Value) {
-      // OpenSubKey without the writable flag opens read-only, so SetValue on an existing key
-      // relies on this handle being writable.
-      var key = Registry.CurrentUser.OpenSubKey(@"Software\Quadaro");
+      // The key is opened writable, so SetValue also works once the key exists.
+      var key = Registry.CurrentUser.OpenSubKey(@"Software\Quadaro", true);
       if (key == null) {
         key = Registry.CurrentUser.CreateSubKey(@"Software\Quadaro");
       }
