@@ -159,7 +159,9 @@ public class Dupe : Form {
                             Total += Inventory.Parse(Character, Hex, ref Collector);
                             f++;
                         }
-                    } catch (Exception) {}
+                    } catch (Exception e) when (!(e is ThreadAbortException)) {
+                        Log.Update(ref LogBox, Filename + ": " + e.Message);
+                    }
                     // The per-folder bar advances for every file, skipped or not, so it reaches
                     // Files.Length.
                     j++;
@@ -196,7 +198,9 @@ public class Dupe : Form {
                             Total += Warehouse.Parse(WH, Hex, ref Collector);
                             f++;
                         }
-                    } catch (Exception) {}
+                    } catch (Exception e) when (!(e is ThreadAbortException)) {
+                        Log.Update(ref LogBox, Filename + ": " + e.Message);
+                    }
                     j++;
                     UI.UpdateText(ref WarehousesBox, f.ToString());
                     UI.UpdateText(ref ItemsBox, Total.ToString());
@@ -236,6 +240,11 @@ public class Dupe : Form {
     protected override void Dispose(bool disposing) {
         if (disposing && (components != null)) {
             components.Dispose();
+        }
+        // A scan still running ends with the window, so it writes to no closed control.
+        if (disposing && (Worker != null)) {
+            Worker.Abort();
+            Worker.Join();
         }
         base.Dispose(disposing);
     }

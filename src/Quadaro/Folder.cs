@@ -17,6 +17,9 @@ namespace Quadaro {
         ServerPath = (string)key.GetValue("ServerPath");
         Box.Text = ServerPath;
       }
+      if (key != null) {
+        key.Close();
+      }
     }
     // Save the server path in registry. First we prepare the key to
     // in the desired location, then we write the path in it.
@@ -28,6 +31,7 @@ namespace Quadaro {
       }
       if (key != null) {
         key.SetValue("ServerPath", Value);
+        key.Close();
       }
     }
     // Select the server folder, we don't want the executable path
@@ -140,10 +144,9 @@ namespace Quadaro {
           }
         }
       }
-      // This CON check runs for any length of three or more, so any name starting with "con"
-      // returns true, not only "con" itself.
+      // Like PRN, CON is only a three-character name.
       Test = Input[0].ToString();
-      if ((Test == "c") || (Test == "C")) {
+      if ((Count == 3) && ((Test == "c") || (Test == "C"))) {
         Test = Input[1].ToString();
         if ((Test == "o") || (Test == "O")) {
           Test = Input[2].ToString();

@@ -105,7 +105,7 @@ namespace Quadaro {
                   Tres = Hexadecimal.HexExtract32(Body, Exit, 1);
                   Exit++;
                   Count = Hexadecimal.HexExtract32(Hexadecimal.HexSubstring(Body, Exit, 4), 0, 4);
-                  Exit += Count;
+                  Exit += Tres;
                 }
               }
               Uno = Hexadecimal.HexExtract32(Body, Exit, 1);

@@ -16,9 +16,13 @@ internal static class UI {
     }
     public static void UpdateText(ref TextBox Box, String Text, Boolean Line) {
         // With Line set, the text is appended to the current contents followed by a newline
-        // instead of replacing them.
-        if (Line) { Text = Box.Text + Text + Environment.NewLine; }
+        // instead of replacing them; the contents are read on the box's thread, so lines that
+        // threads append at once are all kept.
+        if (Line) { Box.Invoke(new InvokeTextCallBack(InvokeAppend), new object[] { Box, Text + Environment.NewLine }); return; }
         UpdateText(ref Box, Text);
+    }
+    public static void InvokeAppend(ref TextBox Box, String Text) {
+        Box.Text += Text;
     }
     public static void UpdateText(ref TextBox Box, String Text, Boolean Line, Boolean Date) {
         // The timestamp goes before the text and so before the Line append.

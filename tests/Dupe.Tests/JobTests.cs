@@ -100,6 +100,23 @@ public class JobTests {
     }
 
     [Fact]
+    public void CheckKeepsTheLogLinesOfThreadsThatWriteAtOnce() {
+        using (new StoredFolder(null))
+        using (Dupe Form = new Dupe()) {
+            Form.Show();
+            TextBox LogBox = Layout.Field<TextBox>(Form, "LogBox");
+            System.Threading.Thread[] Writers = new[] { "First", "Second" }.Select(Text =>
+                new System.Threading.Thread(() => Log.Update(ref LogBox, Text))).ToArray();
+            foreach (System.Threading.Thread Writer in Writers) { Writer.Start(); }
+            // The form's thread is busy until both writers wait on it.
+            System.Threading.Thread.Sleep(1000);
+            Assert.True(Layout.Pump(() => Writers.All(Writer => !Writer.IsAlive), 10));
+            Assert.Contains("First", LogBox.Text);
+            Assert.Contains("Second", LogBox.Text);
+        }
+    }
+
+    [Fact]
     public void StopEndsTheScan() {
         string Root = Layout.ServerTree("userdata", "warehouse");
         string[] Before = Directory.GetFiles(Application.StartupPath, "Dupe_*.log");

@@ -19,11 +19,13 @@ namespace Dupe.Tests {
 /// </summary>
 internal static class Layout {
 
-    // [entry size] 84 01 00 83 01 00 8A 04 [head] 83 04 [count] 86 (n+3) 00 00 00 [name]
-    public static byte[] CharacterEntry(string Name, uint Head, uint Count) {
-        List<byte> Entry = new List<byte> { 0x84, 1, 0, 0x83, 1, 0, 0x8A, 4 };
+    // [entry size] 84 01 00 83 01 00 8A 04 [head] 83 04 [count] 86 (n+3) 00 00 00 [name]; a tagged
+    // entry is of type 87: 84 01 00 83 01 00 82 01 00 87 04 [head] 84 04 [count] 86 ...
+    public static byte[] CharacterEntry(string Name, uint Head, uint Count, bool Tagged = false) {
+        List<byte> Entry = new List<byte> { 0x84, 1, 0, 0x83, 1, 0 };
+        Entry.AddRange(Tagged ? new byte[] { 0x82, 1, 0, 0x87, 4 } : new byte[] { 0x8A, 4 });
         Entry.AddRange(BitConverter.GetBytes(Head));
-        Entry.AddRange(new byte[] { 0x83, 4 });
+        Entry.AddRange(new byte[] { (byte)(Tagged ? 0x84 : 0x83), 4 });
         Entry.AddRange(BitConverter.GetBytes(Count));
         Entry.AddRange(new byte[] { 0x86, (byte)(Name.Length + 3), 0, 0, 0 });
         Entry.AddRange(Encoding.ASCII.GetBytes(Name));

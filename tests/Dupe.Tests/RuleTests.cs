@@ -18,10 +18,11 @@ public class RuleTests {
         // Not the bag marker: the entry is skipped, and its size still leads to the next one.
         Other[4] = 0x85;
         string Hex = Layout.Hex(Layout.CharacterFile(Other, Layout.CharacterEntry("Sword", 100, 7),
-            Layout.CharacterEntry("Mana Potion", 5, 9)));
+            Layout.CharacterEntry("Mana Potion", 5, 9), Layout.CharacterEntry("Shield", 300, 11, true)));
         Dictionary<string, ArrayList> Collector = new Dictionary<string, ArrayList>();
-        Assert.Equal(1, Inventory.Parse("Alice", Hex, ref Collector));
-        Assert.Equal(new object[] { "Sword", "100", "7", "Alice" }, Assert.Single(Collector.Values).ToArray());
+        Assert.Equal(2, Inventory.Parse("Alice", Hex, ref Collector));
+        Assert.Equal(new[] { "Sword 100 7 Alice", "Shield 300 11 Alice" },
+            Collector.Values.Select(Item => string.Join(" ", Item.ToArray())));
     }
 
     [Fact]
