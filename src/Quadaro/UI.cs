@@ -74,9 +74,9 @@ internal static class UI {
     public delegate void InvokePickerCallBack(ref DateTimePicker Picker, bool Enable);
     public static void EnablePicker(ref DateTimePicker Picker, bool Enable) {
         object[] args = { Picker, Enable };
-        Picker.Invoke(new InvokePickerCallBack(PickerButton), args);
+        Picker.Invoke(new InvokePickerCallBack(InvokePicker), args);
     }
-    public static void PickerButton(ref DateTimePicker Picker, bool Enable) {
+    public static void InvokePicker(ref DateTimePicker Picker, bool Enable) {
         Picker.Enabled = Enable;
     }
 
