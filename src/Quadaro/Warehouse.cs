@@ -15,8 +15,8 @@ namespace Quadaro
 		{
 			// Length of the block starting at byte 48, read as four little-endian bytes; Encrypted
 			// positions count from that byte and the loop stops at this length.
-			uint EncryptedOffset = Hexadecimal.HexExtract32(Content, 48, 4);
-			string Encrypted = Hexadecimal.HexSubstring(Content, 48, EncryptedOffset);
+			uint EncryptedLength = Hexadecimal.HexExtract32(Content, 48, 4);
+			string Encrypted = Hexadecimal.HexSubstring(Content, 48, EncryptedLength);
 			uint Pos = 4;
 			// Byte 4 of the whole dump, not of Encrypted; 255 there means nothing to read.
 			uint TypeSaved = Hexadecimal.HexExtract32(Content, Pos, 1);
@@ -27,7 +27,7 @@ namespace Quadaro
 			// Records are marker bytes, each followed by a length byte and that many payload
 			// bytes. Pos += len+1 steps over the length byte and payload: a marker at 10 with
 			// length 5 at 11 leaves Pos at 17.
-			while (Pos < EncryptedOffset) {
+			while (Pos < EncryptedLength) {
 				uint DecryptedLen, ElseOffset, Byte1, Byte2, Byte3, Byte4, Byte5, Byte6, Byte7, Byte8, Byte9, Byte10, Byte11, Byte12, Byte13, Byte14, Byte15, Byte16, Pass, Pass2, Pass3, Pass4;
 				string Name = "";
 				uint Head = 0, Checksum = 0;
@@ -225,7 +225,7 @@ namespace Quadaro
 						uint Increase = Hexadecimal.HexExtract32(Encrypted, Pos, 1);
 						Pos += Increase+1;
 					}
-				} while (Pos < EncryptedOffset);
+				} while (Pos < EncryptedLength);
 			}
 			return Ret;
 		}
