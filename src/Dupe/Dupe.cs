@@ -183,7 +183,6 @@ public class Dupe : Form {
         // Starts from the count left by the character pass, so ItemsBox ends with the combined
         // total.
         int i = 0, f = 0, Total = Int32.Parse(ItemsBox.Text);
-        i = 0;
         // Same 0 to 255 sweep as Characters, over the warehouse subfolders.
         while (i < 256) {
             if (Folder.Dataserver("warehouse", i)) {
